@@ -1,0 +1,15 @@
+using System.Windows.Forms;
+
+using Nancy;
+using Nancy.Hosting.Self;
+
+namespace sealClient.server
+{
+    class NancyServer
+    {
+        public void Start()
+        {
+
+        }
+    }
+}
