@@ -147,6 +147,9 @@ namespace sealClient
             axLicRegClient1.Enabled = true;
             Controls.Add(this.axLicRegClient1);
             axLicRegClient1.Name = "axLicRegClient1";
+            axLicRegClient1.MonitorError += axLicRegClient1_MonitorError;
+            axLicRegClient1.LicUpdated += axLicRegClient1_LicUpdated;
+            axLicRegClient1.LicAdded += axLicRegClient1_LicAdded;
             axLicRegClient1.Hide();
             axLicRegClient1.EndInit();
         }
@@ -615,7 +618,7 @@ namespace sealClient
             this.WindowState = FormWindowState.Minimized;
             this.ShowInTaskbar = false;
             notifyIcon.Visible = true;
-            e.Cancel = true;
+            e.Cancel = e.CloseReason == CloseReason.UserClosing;
         }
 
 		private void button_start_ws_Click(object sender, EventArgs e)

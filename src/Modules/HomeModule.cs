@@ -8,7 +8,7 @@ using RestSharp;
 using NLog;
 using sealClient.service;
 using sealClient.exception;
-using sealClient.util;
+using sealClient.utils;
 using sealClient.control;
 
 namespace sealClient.Modules

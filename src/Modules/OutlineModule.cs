@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using Nancy;
-using Nancy.ModelBinding;
 
 using NLog;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
 using Nancy;
-using Nancy.ModelBinding;
 
 using NLog;
 
