@@ -7,6 +7,7 @@ using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 
 namespace Nancy
@@ -340,19 +341,8 @@ namespace Nancy.Hosting.Self
 
         private static string Attribute(string headers, string name)
         {
-            string marker = " " + name + "=\"";
-            int start = headers.IndexOf(marker, StringComparison.OrdinalIgnoreCase);
-            if (start < 0)
-            {
-                marker = ";" + name + "=\"";
-                start = headers.IndexOf(marker, StringComparison.OrdinalIgnoreCase);
-            }
-            if (start < 0)
-            {
-                return null;
-            }
-            start += marker.Length;
-            return headers.Substring(start, headers.IndexOf('"', start) - start);
+            Match match = Regex.Match(headers, "(?:^|;)\\s*" + name + "=\"?([^\";\r\n]*)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+            return match.Success ? match.Groups[1].Value : null;
         }
     }
 }
