@@ -48,7 +48,14 @@ namespace AutoUpdaterDotNET
                 + ". Do you want to update the application now?";
             if (MessageBox.Show(question, "Update Available", MessageBoxButtons.YesNo, MessageBoxIcon.Information) == DialogResult.Yes)
             {
-                Process.Start(url.InnerText.Trim());
+                try
+                {
+                    Process.Start(url.InnerText.Trim());
+                }
+                catch (Exception e)
+                {
+                    MessageBox.Show(e.Message, "Update Check Failed", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
             }
         }
     }
