@@ -20,14 +20,11 @@ namespace Nancy
     public class HttpFile
     {
         public string Name { get; set; }
-        public string Key { get; set; }
         public Stream Value { get; set; }
     }
 
     public class Request
     {
-        public string Method { get; set; }
-        public string Path { get; set; }
         public Stream Body { get; set; }
         public IEnumerable<HttpFile> Files { get; set; }
     }
@@ -80,8 +77,6 @@ namespace Nancy
     {
         internal readonly Dictionary<string, Func<dynamic, dynamic>> Routes =
             new Dictionary<string, Func<dynamic, dynamic>>(StringComparer.OrdinalIgnoreCase);
-
-        protected NancyModule() : this("") { }
 
         protected NancyModule(string modulePath)
         {
@@ -226,8 +221,6 @@ namespace Nancy.Hosting.Self
             http.Request.InputStream.CopyTo(body);
             Request request = new Request
             {
-                Method = http.Request.HttpMethod,
-                Path = path,
                 Body = body,
                 Files = Multipart.Parse(http.Request.ContentType, body.ToArray())
             };
@@ -252,8 +245,8 @@ namespace Nancy.Hosting.Self
                 Write(http.Response, 200, "text/html; charset=utf-8", Encoding.UTF8.GetBytes(Convert.ToString(result)));
                 return;
             }
-            string file = StaticFile(path);
-            if (request.Method == "GET" && file != null)
+            string file = http.Request.HttpMethod == "GET" ? StaticFile(path) : null;
+            if (file != null)
             {
                 Write(http.Response, 200, MimeType(file), File.ReadAllBytes(file));
                 return;
@@ -332,7 +325,6 @@ namespace Nancy.Hosting.Self
                 files.Add(new HttpFile
                 {
                     Name = Encoding.UTF8.GetString(latin1.GetBytes(fileName)),
-                    Key = Attribute(headers, "name"),
                     Value = new MemoryStream(latin1.GetBytes(content))
                 });
             }
