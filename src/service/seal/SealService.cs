@@ -323,12 +323,13 @@ namespace sealClient.service.seal
             {
                 random.GetBytes(salt);
             }
-            using (Aes aes = createAes(password, salt))
+            byte[] key = deriveKey(password, salt);
+            using (Aes aes = createAes(key))
             using (ICryptoTransform encryptor = aes.CreateEncryptor())
             {
                 byte[] cipher = encryptor.TransformFinalBlock(data, 0, data.Length);
                 byte[] head = salt.Concat(aes.IV).ToArray();
-                File.WriteAllBytes(outputFilePath, head.Concat(mac(password, salt, cipher)).Concat(cipher).ToArray());
+                File.WriteAllBytes(outputFilePath, head.Concat(mac(key, cipher)).Concat(cipher).ToArray());
             }
             return outputFilePath;
         }
@@ -342,11 +343,12 @@ namespace sealClient.service.seal
             }
             byte[] salt = data.Take(16).ToArray();
             byte[] cipher = data.Skip(64).ToArray();
-            if (!mac(password, salt, cipher).SequenceEqual(data.Skip(32).Take(32)))
+            byte[] key = deriveKey(password, salt);
+            if (!mac(key, cipher).SequenceEqual(data.Skip(32).Take(32)))
             {
                 throw new BusinessException("解密失败：密码错误或文件已损坏！");
             }
-            using (Aes aes = createAes(password, salt))
+            using (Aes aes = createAes(key))
             {
                 aes.IV = data.Skip(16).Take(16).ToArray();
                 using (ICryptoTransform decryptor = aes.CreateDecryptor())
@@ -381,16 +383,16 @@ namespace sealClient.service.seal
             }
         }
 
-        private static Aes createAes(string password, byte[] salt)
+        private static Aes createAes(byte[] key)
         {
             Aes aes = Aes.Create();
-            aes.Key = deriveKey(password, salt).Take(32).ToArray();
+            aes.Key = key.Take(32).ToArray();
             return aes;
         }
 
-        private static byte[] mac(string password, byte[] salt, byte[] cipher)
+        private static byte[] mac(byte[] key, byte[] cipher)
         {
-            using (HMACSHA256 hmac = new HMACSHA256(deriveKey(password, salt).Skip(32).ToArray()))
+            using (HMACSHA256 hmac = new HMACSHA256(key.Skip(32).ToArray()))
             {
                 return hmac.ComputeHash(cipher);
             }
