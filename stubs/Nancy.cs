@@ -130,8 +130,8 @@ namespace Nancy.Hosting.Self
     }
 
     /// <summary>
-    /// Serves every NancyModule of the loaded assemblies, one request at a time, and GETs that no
-    /// route takes from the folder of the program's IRootPathProvider.
+    /// Serves every NancyModule of the loaded assemblies, one request at a time and a new module for
+    /// each, and GETs that no route takes from the folder of the program's IRootPathProvider.
     /// </summary>
     public class NancyHost
     {
@@ -224,13 +224,15 @@ namespace Nancy.Hosting.Self
                 Body = body,
                 Files = Multipart.Parse(http.Request.ContentType, body.ToArray())
             };
-            foreach (NancyModule module in modules)
+            foreach (NancyModule registered in modules)
             {
-                Func<dynamic, dynamic> handler;
-                if (!module.Routes.TryGetValue(key, out handler))
+                if (!registered.Routes.ContainsKey(key))
                 {
                     continue;
                 }
+                // As Nancy does, each request gets a new instance of the module that routes it.
+                NancyModule module = (NancyModule)Activator.CreateInstance(registered.GetType());
+                Func<dynamic, dynamic> handler = module.Routes[key];
                 NancyContext context = new NancyContext { Request = request, Response = new Response() };
                 module.Context = context;
                 object result = handler(null);

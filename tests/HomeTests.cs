@@ -18,6 +18,10 @@ namespace sealClient.Tests
         {
             using (OwnServer server = new OwnServer())
             {
+                JObject refused = ServiceFixture.Post("/seal/httpPost", new { url = "http://127.0.0.1:23491/ok", @params = new { a = 1 } });
+                Assert.NotEqual(0, (int)refused["code"]);
+                Assert.Null(server.LastBody);
+
                 JObject first = ServiceFixture.Post("/seal/httpPost", new { url = OwnServer.Url + "/ok", @params = new { token = "no", a = 1 } });
                 Assert.Equal(0, (int)first["code"]);
                 Assert.Equal("T1", (string)first["data"]["token"]);

@@ -131,7 +131,7 @@ namespace sealClient.Tests
 
         public OwnServer()
         {
-            listener.Prefixes.Add(Url + "/");
+            listener.Prefixes.Add("http://*:23491/");
             listener.Start();
             new Thread(() =>
             {

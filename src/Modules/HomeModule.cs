@@ -3,6 +3,7 @@ using Nancy.Extensions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Linq;
 using sealClient.control.result;
 using RestSharp;
 using NLog;
@@ -15,7 +16,7 @@ namespace sealClient.Modules
 {
     public class HomeModule : NancyModule
     {
-        string token;
+        static string token;
 
         ILogger log = LogManager.GetCurrentClassLogger();
         public HomeModule() : base("/")
@@ -35,6 +36,10 @@ namespace sealClient.Modules
                     var json = Request.Body.AsString();
                     var jobject = (JObject)JsonConvert.DeserializeObject(json);
                     string url = (jobject.Property("url") == null ? null : jobject["url"].ToString());
+                    if (!Util.GetConfigValue("httpPostServers").Split(';').Any(s => Uri.Compare(new Uri(s), new Uri(url), UriComponents.SchemeAndServer, UriFormat.Unescaped, StringComparison.OrdinalIgnoreCase) == 0))
+                    {
+                        throw new BusinessException("不允许访问的服务地址：" + url);
+                    }
 
                     var client = new RestClient(url);
                     var req = new RestRequest(Method.POST);
