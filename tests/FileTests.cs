@@ -18,6 +18,12 @@ namespace sealClient.Tests
             Assert.Equal(3, (int)loaded["data"]["pageCount"]);
             Assert.True((bool)ServiceFixture.Post("/seal/file/reLoadFile", new { fileId = "f1" })["data"]);
             Assert.False((bool)ServiceFixture.Post("/seal/file/reLoadFile", new { fileId = "never-loaded" })["data"]);
+
+            string wordId = Guid.NewGuid().ToString("N");
+            string word = Path.Combine(Path.GetTempPath(), wordId + ".DOCX");
+            File.Copy(Path.Combine(ServiceFixture.Dir, "data", "outline.pdf"), word);
+            Assert.EndsWith(wordId + ".docx", (string)ServiceFixture.Post("/seal/file/loadFile", new { fileId = wordId, filePath = word })["data"]["savePath"]);
+            Assert.True((bool)ServiceFixture.Post("/seal/file/reLoadFile", new { fileId = wordId })["data"]);
         }
 
         [Fact]
@@ -52,6 +58,10 @@ namespace sealClient.Tests
             Assert.Equal(item("第一章")["id"], item("1.3 Notes")["pId"]);
             Assert.Equal("root", (string)item("Chapter 2")["pId"]);
             Assert.Equal(new[] { 1, 90, 400 }, new[] { (int)item("1.1.1 Terms & Names")["pageNumber"], (int)item("1.1.1 Terms & Names")["left"], (int)item("1.1.1 Terms & Names")["top"] });
+
+            ServiceFixture.Load("names", "names.pdf");
+            JArray names = (JArray)ServiceFixture.Post("/seal/outline/getOutlineList", new { fileId = "names" })["data"];
+            Assert.Equal(new[] { "R&D", "R&D & Sales", "" }, names.Select(i => (string)i["name"]));
         }
 
         [Fact]

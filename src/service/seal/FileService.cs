@@ -62,7 +62,7 @@ namespace sealClient.service.seal
             ImageService.clearLagerPages();
 
             // 读取文件
-            string fileExtend = filePath.Substring(filePath.LastIndexOf(".") + 1);
+            string fileExtend = filePath.Substring(filePath.LastIndexOf(".") + 1).ToLower();
             log.Info("fileExtend={}", fileExtend);
             if (!supportFileType.Contains(fileExtend))
             {
@@ -78,17 +78,21 @@ namespace sealClient.service.seal
             string savePath = Path.Combine(fileFolder, fileName);
             if (filePath.StartsWith("http://") || filePath.StartsWith("https://"))
             {
-                WebClient client = new WebClient();
-                client.Encoding = Encoding.UTF8;
-                client.DownloadFile(filePath, savePath);
+                using (WebClient client = new WebClient())
+                {
+                    client.Encoding = Encoding.UTF8;
+                    client.DownloadFile(filePath, savePath);
+                }
             }
             else if (filePath.StartsWith("http%3A%2F%2F") || filePath.StartsWith("https%3A%2F%2F"))
             {
                 filePath = HttpUtility.UrlDecode(filePath);
                 log.Info("filePath={}", filePath);
-                WebClient client = new WebClient();
-                client.Encoding = Encoding.UTF8;
-                client.DownloadFile(filePath, savePath);
+                using (WebClient client = new WebClient())
+                {
+                    client.Encoding = Encoding.UTF8;
+                    client.DownloadFile(filePath, savePath);
+                }
             }
             else
             {
@@ -151,7 +155,7 @@ namespace sealClient.service.seal
             {
                 throw new BusinessException("参数：filePath 不能为空！");
             }
-            string fileExtend = filePath.Substring(filePath.LastIndexOf(".") + 1);
+            string fileExtend = filePath.Substring(filePath.LastIndexOf(".") + 1).ToLower();
             if (!supportFileType.Contains(fileExtend))
             {
                 fileExtend = "pdf";
@@ -186,6 +190,10 @@ namespace sealClient.service.seal
             {
                 throw new BusinessException("参数：fileId 不能为空！");
             }
+            if (!fileInfoList.ContainsKey(fileId))
+            {
+                throw new BusinessException("文件未加载：" + fileId);
+            }
             FileInfoEntity fileInfo = fileInfoList[fileId];
             return SaveFile(fileId, fileInfo.filePath, false);
         }
@@ -194,7 +202,7 @@ namespace sealClient.service.seal
         {
             string fileFolder = GetFileFolder(fileId);
             string fileName = fileId + ".pdf";
-            string savePath = Path.Combine(fileFolder, fileName);
+            string savePath = fileInfoList.ContainsKey(fileId) ? fileInfoList[fileId].savePath : Path.Combine(fileFolder, fileName);
             if (File.Exists(savePath))
             {
                 MainForm.getHwpostil().CloseDoc(0);

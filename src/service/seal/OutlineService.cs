@@ -3,6 +3,7 @@ using NLog;
 using sealClient.utils;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 
 namespace sealClient.service.seal
@@ -47,12 +48,13 @@ namespace sealClient.service.seal
                     after = after.Replace("&", "&amp;");
                     after = after.Replace("<", "&lt;");
                     after = after.Replace(">", "&gt;");
-                    after = after.Replace("‘", "&apos;");
-                    after = after.Replace("“", "&quot;");
-                    saveFileXml = saveFileXml.Replace(before, after);
+                    after = after.Replace("'", "&apos;");
+                    after = after.Replace("\"", "&quot;");
+                    nodeNameArray[i] = after + temp.Substring(before.Length);
                 }
 
             }
+            saveFileXml = string.Join("name=\"", nodeNameArray);
             log.Info("outlineXml={}", saveFileXml);
             outlineList = Util.XmlToList<pojo.OutlineInfoEntity>(saveFileXml, "outlinelist");
 
@@ -68,7 +70,7 @@ namespace sealClient.service.seal
                 }
                 else if (level > lastLevel)
                 {
-                    item.pId = lastEntity.id;
+                    item.pId = lastEntity == null ? "root" : lastEntity.id;
                 }
                 else if (level == lastLevel)
                 {
@@ -76,7 +78,7 @@ namespace sealClient.service.seal
                 }
                 else
                 {
-                    item.pId = levelMap[level];
+                    item.pId = levelMap.ContainsKey(level) ? levelMap[level] : levelMap[levelMap.Keys.Where(k => k > level).Min()];
                 }
                 lastLevel = level;
                 lastEntity = item;

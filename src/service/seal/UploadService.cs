@@ -26,13 +26,17 @@ namespace sealClient.service.seal
             {
                 throw new exception.BusinessException("参数：uploadPath 不能为空！");
             }
+            if (!FileService.fileInfoList.ContainsKey(fileId))
+            {
+                throw new exception.BusinessException("文件未加载：" + fileId);
+            }
             pojo.FileInfoEntity file = FileService.fileInfoList[fileId];
             if (uploadType.ToLower().Equals("local"))
             {
                 Console.WriteLine("uploadPath=" + uploadPath);
                 string uploadFolder = System.IO.Path.GetDirectoryName(uploadPath);
                 Console.WriteLine("uploadFolder=" + uploadFolder);
-                if (!Directory.Exists(uploadFolder))
+                if (!string.IsNullOrEmpty(uploadFolder) && !Directory.Exists(uploadFolder))
                 {
                     Directory.CreateDirectory(uploadFolder);
                 }
