@@ -78,7 +78,7 @@ namespace sealClient
 				if (!File.Exists("C:\\Windows\\HWFOURPostil.ocx"))
 				{
 					MessageBox.Show("签名盖章控件'HWFOURPostil.ocx'不存在！", "信息提示", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-					Application.Exit();
+					Environment.Exit(1);
 				}
 				else
 				{
@@ -89,7 +89,7 @@ namespace sealClient
 					else
 					{
 						MessageBox.Show("控件注册出错！", "信息提示", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-						Application.Exit();
+						Environment.Exit(1);
 					}
 				}
             }
@@ -103,7 +103,7 @@ namespace sealClient
                 if (!File.Exists("C:\\Windows\\LicRegClient.ocx"))
                 {
                     MessageBox.Show("签名盖章控件'LicRegClient.ocx'不存在！", "信息提示", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-                    Application.Exit();
+                    Environment.Exit(1);
                 }
                 else
                 {
@@ -114,7 +114,7 @@ namespace sealClient
                     else
                     {
                         MessageBox.Show("控件注册出错！", "信息提示", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-                        Application.Exit();
+                        Environment.Exit(1);
                     }
                 }
             }
@@ -601,7 +601,7 @@ namespace sealClient
 			}
             notifyIcon.BalloonTipText = "签章组件修复中...";
             notifyIcon.ShowBalloonTip(1000);
-            System.Diagnostics.Process.Start("regsvr32", " /u /s  \"" + exePath + "ocx\\HWFOURPostil.ocx\" ");
+            System.Diagnostics.Process.Start("regsvr32", " /u /s  \"" + exePath + "ocx\\HWFOURPostil.ocx\" ").WaitForExit();
             System.Diagnostics.Process.Start("regsvr32", " /s  \"" + exePath + "ocx\\HWFOURPostil.ocx\" ");
 
             nancyHost = new NancyHost(uriList.ToArray());
