@@ -43,6 +43,18 @@ namespace sealClient.service.seal
             return fileFolder;
         }
 
+        /// <summary>
+        /// 取已加载的文件信息；fileId未加载时抛出异常
+        /// </summary>
+        public static FileInfoEntity GetLoadedFile(string fileId)
+        {
+            if (string.IsNullOrEmpty(fileId) || !fileInfoList.ContainsKey(fileId))
+            {
+                throw new BusinessException("文件未加载：" + fileId);
+            }
+            return fileInfoList[fileId];
+        }
+
         public static string GetFilePath(string fileId, string type)
         {
             return Path.Combine(GetFileFolder(fileId), fileId + "." + type);
@@ -190,11 +202,7 @@ namespace sealClient.service.seal
             {
                 throw new BusinessException("参数：fileId 不能为空！");
             }
-            if (!fileInfoList.ContainsKey(fileId))
-            {
-                throw new BusinessException("文件未加载：" + fileId);
-            }
-            FileInfoEntity fileInfo = fileInfoList[fileId];
+            FileInfoEntity fileInfo = GetLoadedFile(fileId);
             return SaveFile(fileId, fileInfo.filePath, false);
         }
 

@@ -90,10 +90,7 @@ namespace sealClient.service.seal
         /// </summary>
         private static AxHWFouPostil getLoadedPostil(string fileId)
         {
-            if (string.IsNullOrEmpty(fileId) || !FileService.fileInfoList.ContainsKey(fileId))
-            {
-                throw new BusinessException("文件未加载：" + fileId);
-            }
+            FileService.GetLoadedFile(fileId);
             return MainForm.getHwpostil();
         }
 

@@ -26,11 +26,7 @@ namespace sealClient.service.seal
             {
                 throw new exception.BusinessException("参数：uploadPath 不能为空！");
             }
-            if (!FileService.fileInfoList.ContainsKey(fileId))
-            {
-                throw new exception.BusinessException("文件未加载：" + fileId);
-            }
-            pojo.FileInfoEntity file = FileService.fileInfoList[fileId];
+            pojo.FileInfoEntity file = FileService.GetLoadedFile(fileId);
             if (uploadType.ToLower().Equals("local"))
             {
                 Console.WriteLine("uploadPath=" + uploadPath);
