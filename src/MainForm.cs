@@ -38,7 +38,7 @@ namespace sealClient
         private ILogger log = LogManager.GetCurrentClassLogger();
         private string downCode = null;
         private string downUrl = null;
-        private int expressDay = -1000;
+        private int expireDay = -1000;
         private int checkTime = 0;
         private string keyId = null;
         private string lkeyId = null;
@@ -219,13 +219,13 @@ namespace sealClient
 			String cardId = axLicRegClient1.GetCardID();
 
             //到期日期判断
-            checkExpress(cardId);
+            checkExpire(cardId);
 
 			var certData = getHwpostil().CurrSubjectName;
             doAuthCheck(cardId, certPubKeyKeyId, certSN, certData);
 			if (!string.IsNullOrEmpty(downUrl))
 			{
-				if (expressDay <= 10 && expressDay > 0 && MessageBox.Show("现在进行授权更新吗？", "发现待更新Ukey授权信息", MessageBoxButtons.YesNo)
+				if (expireDay <= 10 && expireDay > 0 && MessageBox.Show("现在进行授权更新吗？", "发现待更新Ukey授权信息", MessageBoxButtons.YesNo)
                     == DialogResult.Yes)
 				{
 					ukeyAuth(downCode);
@@ -308,11 +308,11 @@ namespace sealClient
         /// 检查授权有效日期
         /// </summary>
         /// <param name="licKeyId">ukey的keyId</param>
-        private void checkExpress(String licKeyId)
+        private void checkExpire(String licKeyId)
         {
             if (!autoCheck)//不在线检查授权
             {
-                expressDay = -1;
+                expireDay = -1;
             }
 			if (!string.IsNullOrEmpty(licKeyId) && !hasCheck)
 			{
@@ -324,14 +324,14 @@ namespace sealClient
                 //当前时间戳
                 string timeStamp = DateTime.Now.ToString("yyyyMMddHHmmssfff") + Convert.ToString(Math.Round(100.0));
                 reqUrl = reqUrl + "?noCache=" + timeStamp + "&keyId=" + licKeyId + "&size=20&page=0&sord=asc&totalrows=-1";
-                var restClient1 = new RestClient(reqUrl);
-                var request1 = new RestRequest(Method.GET);
-                request1.RequestFormat = DataFormat.Json;
-                request1.Timeout = 10000;
-                request1.AddHeader("Content-Type", "application/json");
-                request1.AddHeader("Accept", "*/*");
-                IRestResponse response3 = restClient1.Execute(request1);
-                var appsStr = response3.Content;
+                var restClient = new RestClient(reqUrl);
+                var request = new RestRequest(Method.GET);
+                request.RequestFormat = DataFormat.Json;
+                request.Timeout = 10000;
+                request.AddHeader("Content-Type", "application/json");
+                request.AddHeader("Accept", "*/*");
+                IRestResponse response = restClient.Execute(request);
+                var appsStr = response.Content;
                 log.Info("GetAuthResultStr={}", appsStr);
                 hasCheck = true;
 				if (string.IsNullOrEmpty(appsStr) || !appsStr.StartsWith("{"))
@@ -361,7 +361,7 @@ namespace sealClient
 						}
 					}
 				}
-                expressDay = days;
+                expireDay = days;
                 if (applyArray.Count > 0)
                 {
                     if (days < 15 && days > 0)
@@ -518,7 +518,7 @@ namespace sealClient
             this.notifyIcon.Icon = Resource.favicon;
             notifyIcon.BalloonTipText = "服务运行中...";
             notifyIcon.ShowBalloonTip(1000);
-            notifyIcon.MouseDoubleClick += new MouseEventHandler(this.notifyIcon_MouseClick);
+            notifyIcon.MouseDoubleClick += new MouseEventHandler(this.notifyIcon_MouseDoubleClick);
             MenuItem menuItem1 = new MenuItem("启动");
             menuItem1.Enabled = false;
             menuItem1.Click += new EventHandler(this.start_Click);
@@ -537,7 +537,7 @@ namespace sealClient
         }
 
 
-        private void notifyIcon_MouseClick(object sender, MouseEventArgs e)
+        private void notifyIcon_MouseDoubleClick(object sender, MouseEventArgs e)
         {
             if (this.WindowState == FormWindowState.Minimized)
             {
@@ -678,16 +678,16 @@ namespace sealClient
 				return;
 			}
 
-			var setLgoinRet = axHWPostil.SetValue("SET_CERT_LOGIN", password);
-            log.Info("setLgoinRet={}", setLgoinRet);
+			var setLoginRet = axHWPostil.SetValue("SET_CERT_LOGIN", password);
+            log.Info("setLoginRet={}", setLoginRet);
 
-			if (setLgoinRet != 1)
+			if (setLoginRet != 1)
 			{
 				label_login.ForeColor = Color.Red;
-                var errMsg = SealService.getErrorMsg(setLgoinRet);
+                var errMsg = SealService.getErrorMsg(setLoginRet);
                 label_login.Text = "失败，" + errMsg;
 				label_login.ForeColor = Color.Red;
-				if (setLgoinRet == -140)
+				if (setLoginRet == -140)
 				{
 					String cardKeyId = getHwpostil().GetValue("GET_KEY_SERIALNUMBER");
 
@@ -738,13 +738,13 @@ namespace sealClient
                     if (!hasCheck)
 					{
                         string licKeyId = axLicRegClient1.GetCardID();
-                        checkExpress(licKeyId);
+                        checkExpire(licKeyId);
 					}
 				
 					label_login.ForeColor = Color.Green;
-					if (expressDay > 0)
+					if (expireDay > 0)
 					{
-                        label_login.Text = "授权正常"+expressDay+"天后过期";
+                        label_login.Text = "授权正常"+expireDay+"天后过期";
                     }
 					else
 					{
@@ -867,13 +867,13 @@ namespace sealClient
             param.Add("test1", "测试1");
             param.Add("test2", "测试2");
             param.Add("test3", 123456789L);
-			SignGrantEntity itme = new SignGrantEntity();
-            itme.overTime = Util.getNowTimeStamp();
-			itme.overTime += 20000;
-            signGrants.Add("mytest1",itme);
-			SignGrantEntity itme2 = new SignGrantEntity();
-            itme2.remainder = 100;
-            signGrants.Add("mytest2", itme2);
+			SignGrantEntity item = new SignGrantEntity();
+            item.overTime = Util.getNowTimeStamp();
+			item.overTime += 20000;
+            signGrants.Add("mytest1",item);
+			SignGrantEntity item2 = new SignGrantEntity();
+            item2.remainder = 100;
+            signGrants.Add("mytest2", item2);
 			for (int i = 0; i < 10000; i++)
 			{
 				var entity1 = signGrants["mytest1"];

@@ -71,14 +71,14 @@ namespace sealClient.service.seal
                 throw new BusinessException("参数：filePath 不能为空！");
             }
             MainForm.getHwpostil().CloseDoc(0);
-            ImageService.clearLagerPages();
+            ImageService.clearLargerPages();
 
             // 读取文件
-            string fileExtend = filePath.Substring(filePath.LastIndexOf(".") + 1).ToLower();
-            log.Info("fileExtend={}", fileExtend);
-            if (!supportFileType.Contains(fileExtend))
+            string fileExtension = filePath.Substring(filePath.LastIndexOf(".") + 1).ToLower();
+            log.Info("fileExtension={}", fileExtension);
+            if (!supportFileType.Contains(fileExtension))
             {
-                fileExtend = "pdf";
+                fileExtension = "pdf";
             }
             string fileFolder = GetFileFolder(fileId);
             Util.DeleteFolder(Path.Combine(GetFileFolder(fileId), "images"));
@@ -86,7 +86,7 @@ namespace sealClient.service.seal
             {
                 Directory.CreateDirectory(fileFolder);
             }
-            string fileName = fileId + "." + fileExtend;
+            string fileName = fileId + "." + fileExtension;
             string savePath = Path.Combine(fileFolder, fileName);
             if (filePath.StartsWith("http://") || filePath.StartsWith("https://"))
             {
@@ -167,10 +167,10 @@ namespace sealClient.service.seal
             {
                 throw new BusinessException("参数：filePath 不能为空！");
             }
-            string fileExtend = filePath.Substring(filePath.LastIndexOf(".") + 1).ToLower();
-            if (!supportFileType.Contains(fileExtend))
+            string fileExtension = filePath.Substring(filePath.LastIndexOf(".") + 1).ToLower();
+            if (!supportFileType.Contains(fileExtension))
             {
-                fileExtend = "pdf";
+                fileExtension = "pdf";
             }
             string fileFolder = GetFileFolder(fileId);
             if (!cache)
@@ -182,15 +182,15 @@ namespace sealClient.service.seal
             {
                 Directory.CreateDirectory(fileFolder);
             }
-            string fileName = fileId + "." + fileExtend;
+            string fileName = fileId + "." + fileExtension;
             string savePath = Path.Combine(fileFolder, fileName);
             if (!File.Exists(savePath))
             {
-                MainForm.getHwpostil().SaveTo(savePath, fileExtend, 0);
+                MainForm.getHwpostil().SaveTo(savePath, fileExtension, 0);
             } 
             else if (!cache)
             {
-               MainForm.getHwpostil().SaveTo(savePath, fileExtend, 0);
+               MainForm.getHwpostil().SaveTo(savePath, fileExtension, 0);
             }
 
             return savePath;

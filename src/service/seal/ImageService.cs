@@ -29,12 +29,12 @@ namespace sealClient.service.seal
             return Path.Combine(FileService.GetFileFolder(fileId), "images");
         }
 
-        public static void clearLagerPages()
+        public static void clearLargerPages()
         {
             pages.Clear();
         }
 
-        public static List<int> getLagerPages()
+        public static List<int> getLargerPages()
         {
             return pages;
         }
