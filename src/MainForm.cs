@@ -49,13 +49,11 @@ namespace sealClient
         private List<Uri> uriList = new List<Uri>();
         private NotifyIcon notifyIcon;
         private MenuItem[] menuItems;
-        private
-            string HttpPortLast;
+        private string HttpPortLast;
 
         public string HttpResourceLast;
 
-        private
-             string WebSocketPortLast;
+        private string WebSocketPortLast;
 
         private System.Timers.Timer timer;//计时器
 
@@ -322,7 +320,7 @@ namespace sealClient
                     reqUrl = "http://auth.garvadex.example/KeyAuth/api/authpage";
                 }
                 //当前时间戳
-                string timeStamp = DateTime.Now.ToString("yyyyMMddHHmmssfff") + Convert.ToString(Math.Round(100.0));
+                string timeStamp = DateTime.Now.ToString("yyyyMMddHHmmssfff") + "100";
                 reqUrl = reqUrl + "?noCache=" + timeStamp + "&keyId=" + licKeyId + "&size=20&page=0&sord=asc&totalrows=-1";
                 var restClient = new RestClient(reqUrl);
                 var request = new RestRequest(Method.GET);
@@ -339,8 +337,7 @@ namespace sealClient
                     return;
                 }
                 var jsonObject = JObject.Parse(appsStr);
-                var arryStr = jsonObject["content"];
-                JArray applyArray = (JArray)JsonConvert.DeserializeObject(arryStr.ToString());
+                JArray applyArray = (JArray)JsonConvert.DeserializeObject(jsonObject["content"].ToString());
                 log.Info("发现Ukey授权={}", applyArray.Count);
 				if (applyArray.Count < 1)
 				{
@@ -395,12 +392,12 @@ namespace sealClient
             checkTime++;
             log.Info("checkTime={}", checkTime);
             JObject respData = QRCodeService.callAuthMethod("/auth/queryAuth", requestData);
-			if (((JToken)respData).Value<Int32>("code") == 0)
+			if (respData.Value<Int32>("code") == 0)
 			{
-				JObject data = ((JToken)respData).Value<JObject>("data");
-				downUrl = ((JToken)data).Value<string>("wirteUrl");
+				JObject data = respData.Value<JObject>("data");
+				downUrl = data.Value<string>("wirteUrl");
 				lkeyId = licKeyId;
-                downCode = ((JToken)data).Value<string>("downloadCode");
+                downCode = data.Value<string>("downloadCode");
                 notifyIcon.BalloonTipText = "您有新的授权要更新...";
                 notifyIcon.ShowBalloonTip(2000);
             }
@@ -433,7 +430,7 @@ namespace sealClient
 
                 //本机
                 String certFile = Path.Combine(exeFullPath, "cert\\server.pfx");
-                String certPassWord    = "123456";
+                String certPassWord = "123456";
                 X509Certificate2 localCert = new X509Certificate2(certFile, certPassWord, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet);
                 X509Store store1 = new X509Store(StoreName.My, StoreLocation.LocalMachine);
                 store1.Open(OpenFlags.ReadWrite);
